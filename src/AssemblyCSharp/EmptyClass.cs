@@ -1,0 +1,9 @@
+namespace AssemblyCSharp
+{
+    /// <summary>
+    /// Declares no members or behaviour.
+    /// </summary>
+    public class EmptyClass
+    {
+    }
+}
