@@ -1,0 +1,286 @@
+// Stand-in for Unity's UnityEngine: Component, Behaviour, MonoBehaviour with coroutines, and yield instructions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject _GameObject;
+		internal bool _Awoken;
+
+		public GameObject gameObject
+		{
+			get { return _GameObject; }
+		}
+
+		public Transform transform
+		{
+			get { return _GameObject.transform; }
+		}
+
+		public override string name
+		{
+			get { return _GameObject.name; }
+			set { _GameObject.name = value; }
+		}
+
+		public string tag
+		{
+			get { return _GameObject.tag; }
+			set { _GameObject.tag = value; }
+		}
+
+		public bool CompareTag(string value)
+		{
+			return _GameObject.tag == value;
+		}
+
+		public Component GetComponent(Type type)
+		{
+			return _GameObject.GetComponent(type);
+		}
+
+		public T GetComponent<T>()
+		{
+			return _GameObject.GetComponent<T>();
+		}
+
+		public T[] GetComponents<T>()
+		{
+			return _GameObject.GetComponents<T>();
+		}
+
+		public T GetComponentInChildren<T>()
+		{
+			return _GameObject.GetComponentInChildren<T>();
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			return _GameObject.GetComponentInParent<T>();
+		}
+
+		public void SendMessage(string methodName, object value = null)
+		{
+			_GameObject.SendMessage(methodName, value);
+		}
+
+		// Awake once, then OnEnable, when the object becomes live.
+		internal void Wake()
+		{
+			if (!_Awoken)
+			{
+				_Awoken = true;
+				Host.Send(this, "Awake");
+			}
+			var b = this as Behaviour;
+			if (b != null && b._Enabled && _GameObject.IsLive && !_Destroyed)
+			{
+				Host.Send(this, "OnEnable");
+			}
+		}
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool _Enabled = true;
+
+		public bool enabled
+		{
+			get { return _Enabled; }
+			set
+			{
+				if (_Enabled == value)
+				{
+					return;
+				}
+				_Enabled = value;
+				if (_Awoken && gameObject.IsLive)
+				{
+					Host.Send(this, value ? "OnEnable" : "OnDisable");
+				}
+			}
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return _Enabled && gameObject.activeInHierarchy; }
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool _Started;
+		internal readonly List<Coroutine> _Coroutines = new List<Coroutine>();
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (!gameObject.IsLive)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				return null;
+			}
+			var coroutine = new Coroutine(this, routine);
+			_Coroutines.Add(coroutine);
+			Host.Coroutines.Add(coroutine);
+			coroutine.Step();
+			return coroutine;
+		}
+
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (var c in _Coroutines.Where(c => c.Routine == routine).ToList())
+			{
+				c.Stop();
+			}
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null)
+			{
+				routine.Stop();
+			}
+		}
+
+		public void StopAllCoroutines()
+		{
+			foreach (var c in _Coroutines.ToList())
+			{
+				c.Stop();
+			}
+		}
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+	}
+
+	public class YieldInstruction
+	{
+	}
+
+	public class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float Seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			Seconds = seconds;
+		}
+	}
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current
+		{
+			get { return null; }
+		}
+
+		public bool MoveNext()
+		{
+			return keepWaiting;
+		}
+
+		public void Reset()
+		{
+		}
+	}
+
+	// One running coroutine: a stack of enumerators, resumed by the host after each frame's Update.
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal readonly MonoBehaviour Owner;
+		internal readonly IEnumerator Routine;
+		private readonly Stack<IEnumerator> _Stack = new Stack<IEnumerator>();
+		private object _Wait;
+		private int _ResumeFrame;
+		private double _ResumeTime;
+		internal bool Done;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+		{
+			Owner = owner;
+			Routine = routine;
+			_Stack.Push(routine);
+		}
+
+		internal void Stop()
+		{
+			Done = true;
+			Owner._Coroutines.Remove(this);
+		}
+
+		internal bool Ready
+		{
+			get
+			{
+				if (Done || Host.FrameCount < _ResumeFrame || Host.TimeNow < _ResumeTime)
+				{
+					return false;
+				}
+				var custom = _Wait as CustomYieldInstruction;
+				if (custom != null && custom.keepWaiting)
+				{
+					return false;
+				}
+				var inner = _Wait as Coroutine;
+				return inner == null || inner.Done;
+			}
+		}
+
+		internal void Step()
+		{
+			while (!Done)
+			{
+				var top = _Stack.Peek();
+				bool more;
+				try
+				{
+					more = top.MoveNext();
+				}
+				catch (Exception e)
+				{
+					Host.ReportException(e);
+					Stop();
+					return;
+				}
+				if (Done)
+				{
+					return;
+				}
+				if (!more)
+				{
+					_Stack.Pop();
+					if (_Stack.Count == 0)
+					{
+						Stop();
+						return;
+					}
+					continue;
+				}
+				var current = top.Current;
+				_Wait = current;
+				_ResumeTime = 0;
+				_ResumeFrame = Host.FrameCount + 1;
+				if (current is WaitForSeconds)
+				{
+					_ResumeTime = Host.TimeNow + ((WaitForSeconds)current).Seconds - 1e-6;
+				}
+				else if (current is IEnumerator && !(current is CustomYieldInstruction))
+				{
+					_Stack.Push((IEnumerator)current);
+					_Wait = null;
+					continue;
+				}
+				return;
+			}
+		}
+	}
+}
