@@ -215,10 +215,9 @@ namespace Game
 					_ItemsCount = Random.Range(_ItemsCount, _ItemsCount * 3);
 					_Score = _RewardsToSegment * (_ItemsCount - previousItemsCount);
 
-					// _Items is still empty here, so this branch always sets the scale to 1.
-					if(_Items.Count > _SegmentToScale)
+					if(_ItemsCount > _SegmentToScale)
 					{
-						_CurrScale = Mathf.Pow(_ScaleMultipler, _Items.Count / _SegmentToScale);
+						_CurrScale = Mathf.Pow(_ScaleMultipler, _ItemsCount / _SegmentToScale);
 					}
 					else
 					{

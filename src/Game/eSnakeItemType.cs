@@ -1,0 +1,9 @@
+namespace Game
+{
+	public enum eSnakeItemType
+	{
+		Head,
+		Segment,
+		Tail
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using Game;
+
+namespace Gui
+{
+	public class GameGuiController : MonoBehaviour
+	{
+		public InterpolatedSpline SnakeMover;
+	}
+}
