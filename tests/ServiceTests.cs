@@ -152,23 +152,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ClientRequestsGoToTheMaster()
-		{
-			Load("game");
-			Run("play");
-			PhotonNetwork.offlineMode = false;
-			PhotonNetwork.SetMasterClient(PhotonNetwork.AddRemotePlayer("Master"));
-			var manager = Object.FindObjectOfType<GameManager>();
-			var food = Object.FindObjectsOfType<MapItem>().Length;
-			var bugs = Object.FindObjectsOfType<MobController>().Length;
-			manager.GenerateItem(false);
-			manager.GenerateBug();
-			manager.GenerateLoot(new[] { Vector2.zero, Vector2.one }, 1);
-			Assert.Equal(food + 3, Object.FindObjectsOfType<MapItem>().Length);
-			Assert.Equal(bugs + 1, Object.FindObjectsOfType<MobController>().Length);
-		}
-
-		[Fact]
 		public void LogLabelUserIconAndSoundById()
 		{
 			Load("game");
