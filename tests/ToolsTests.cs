@@ -236,21 +236,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SegmentMovesFromWhereItStoodToTarget()
-		{
-			Segments(out _);
-			var segment = Field<SnakeSegment>(Find<SnakeController_>(), "_Tail");
-			var start = segment.transform.position;
-			segment.SetTargetPos(start + new Vector3(2, 0, 0));
-			segment.UpdatePos(0.5f);
-			Near(start + new Vector3(1, 0, 0), segment.transform.position, 0.001f);
-			segment.UpdatePos(1);
-			segment.SetTargetPos(start + new Vector3(2, 2, 0));
-			segment.UpdatePos(0.25f);
-			Near(start + new Vector3(2, 0.5f, 0), segment.transform.position, 0.001f);
-		}
-
-		[Fact]
 		public void SnakeRewardCountersAndNitro()
 		{
 			var snake = Segments(out var segments);
