@@ -52,12 +52,6 @@ public static class PhotonNetwork
 		player = new PhotonPlayer(true, 1, "Player");
 	}
 
-	public static string playerName
-	{
-		get { return player.name; }
-		set { player.name = value; }
-	}
-
 	public static bool inRoom
 	{
 		get { return _Players != null; }
@@ -196,11 +190,6 @@ public class PhotonPlayer
 	public int ID { get; private set; }
 	public string name { get; set; }
 	public Hashtable customProperties { get; private set; }
-
-	public bool isMasterClient
-	{
-		get { return PhotonNetwork.Master == this; }
-	}
 
 	// Merges the values (null removes a key) and tells every behaviour, as each machine hears it.
 	public void SetCustomProperties(Hashtable propertiesToSet)

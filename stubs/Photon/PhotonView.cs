@@ -10,8 +10,7 @@ public enum PhotonTargets
 	All,
 	Others,
 	MasterClient,
-	AllBuffered,
-	OthersBuffered
+	AllBuffered
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -58,16 +57,6 @@ public class PhotonStream
 
 	public bool isWriting { get; private set; }
 
-	public bool isReading
-	{
-		get { return !isWriting; }
-	}
-
-	public int Count
-	{
-		get { return _Data.Count; }
-	}
-
 	public void SendNext(object obj)
 	{
 		_Data.Add(obj);
@@ -95,19 +84,9 @@ public class PhotonView : MonoBehaviour
 		get { return owner == null ? PhotonNetwork.isMasterClient : owner.isLocal; }
 	}
 
-	public bool isSceneView
-	{
-		get { return owner == null; }
-	}
-
 	public static PhotonView Get(Component component)
 	{
 		return component.GetComponentInParent<PhotonView>();
-	}
-
-	public static PhotonView Get(GameObject gameObj)
-	{
-		return gameObj.GetComponentInParent<PhotonView>();
 	}
 
 	// The master's copy and every copy are the local one here; others are on no machine.
@@ -158,10 +137,6 @@ namespace Photon
 {
 	public class MonoBehaviour : UnityEngine.MonoBehaviour
 	{
-		public PhotonView photonView
-		{
-			get { return PhotonView.Get(this); }
-		}
 	}
 }
 

@@ -38,11 +38,6 @@ namespace UnityEngine
 			return _GameObject.tag == value;
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return _GameObject.GetComponent(type);
-		}
-
 		public T GetComponent<T>()
 		{
 			return _GameObject.GetComponent<T>();
@@ -61,11 +56,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>()
 		{
 			return _GameObject.GetComponentInParent<T>();
-		}
-
-		public void SendMessage(string methodName, object value = null)
-		{
-			_GameObject.SendMessage(methodName, value);
 		}
 
 		// Awake once, then OnEnable, when the object becomes live.
@@ -104,11 +94,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return _Enabled && gameObject.activeInHierarchy; }
-		}
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -138,25 +123,12 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null)
-			{
-				routine.Stop();
-			}
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (var c in _Coroutines.ToList())
 			{
 				c.Stop();
 			}
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 

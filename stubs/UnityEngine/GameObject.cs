@@ -15,10 +15,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, true)
 		{
 		}
@@ -33,11 +29,6 @@ namespace UnityEngine
 		public Transform transform
 		{
 			get { return _Transform; }
-		}
-
-		public GameObject gameObject
-		{
-			get { return this; }
 		}
 
 		public bool activeSelf
@@ -223,16 +214,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public bool CompareTag(string value)
-		{
-			return tag == value;
-		}
-
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null);
-		}
-
 		public void SendMessage(string methodName, object value)
 		{
 			foreach (var c in _Components.ToList())
@@ -244,11 +225,6 @@ namespace UnityEngine
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			return Host.GameObjects().Where(g => g.tag == tag).ToArray();
-		}
-
-		public static GameObject Find(string name)
-		{
-			return Host.GameObjects().FirstOrDefault(g => g.name == name);
 		}
 	}
 }

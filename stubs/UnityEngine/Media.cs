@@ -12,7 +12,6 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5;
 
 		// The enabled, live camera tagged MainCamera.
@@ -33,7 +32,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public bool enabled = true;
 		public int sortingOrder;
 	}
 
@@ -100,11 +98,6 @@ namespace UnityEngine
 			_PlayingUntil = Host.TimeNow + (clip != null ? clip.length : 0);
 			return clip != null;
 		}
-
-		public void Stop()
-		{
-			_PlayingUntil = -1;
-		}
 	}
 
 	public class Animator : Behaviour
@@ -114,11 +107,6 @@ namespace UnityEngine
 		public void SetTrigger(string name)
 		{
 			_Triggers.Add(name);
-		}
-
-		public void ResetTrigger(string name)
-		{
-			_Triggers.Remove(name);
 		}
 
 		// As in Unity, a trigger parameter reads as a bool until it is reset.
@@ -151,11 +139,6 @@ namespace UnityEngine
 		public bool isPlaying
 		{
 			get { return Host.TimeNow < _PlayingUntil; }
-		}
-
-		public void Play()
-		{
-			Play(0);
 		}
 
 		// The delay is in samples at 44100 Hz.
@@ -203,24 +186,9 @@ namespace UnityEngine
 			get { return !_Task.IsCompleted; }
 		}
 
-		public bool isDone
-		{
-			get { return _Task.IsCompleted; }
-		}
-
-		public string error
-		{
-			get { return _Task.IsFaulted ? _Task.Exception.GetBaseException().Message : null; }
-		}
-
 		public byte[] bytes
 		{
 			get { return _Task.IsCompletedSuccessfully ? _Task.Result : new byte[0]; }
-		}
-
-		public string text
-		{
-			get { return System.Text.Encoding.UTF8.GetString(bytes); }
 		}
 
 		// From PNG bytes (width and height from the header); null when the body is no PNG.

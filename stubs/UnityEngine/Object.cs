@@ -62,11 +62,6 @@ namespace UnityEngine
 			return !(a == b);
 		}
 
-		public static implicit operator bool(Object o)
-		{
-			return !IsNull(o);
-		}
-
 		public override bool Equals(object other)
 		{
 			return other is Object o ? this == o : other == null && IsNull(this);
@@ -80,11 +75,6 @@ namespace UnityEngine
 		public override string ToString()
 		{
 			return name + " (" + GetType().Name + ")";
-		}
-
-		public static Object Instantiate(Object original)
-		{
-			return Clone(original, null);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object

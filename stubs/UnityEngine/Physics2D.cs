@@ -195,16 +195,6 @@ namespace UnityEngine
 		public Vector2 point;
 		public Vector2 normal;
 		public float distance;
-
-		public Transform transform
-		{
-			get { return collider != null ? collider.transform : null; }
-		}
-
-		public static implicit operator bool(RaycastHit2D hit)
-		{
-			return hit.collider != null;
-		}
 	}
 
 	public class Collision2D
@@ -212,11 +202,6 @@ namespace UnityEngine
 		public GameObject gameObject;
 		public Collider2D collider;
 		public Collider2D otherCollider;
-
-		public Transform transform
-		{
-			get { return gameObject.transform; }
-		}
 	}
 
 	[Serializable]
@@ -230,11 +215,6 @@ namespace UnityEngine
 			set { m_Mask = value; }
 		}
 
-		public static implicit operator int(LayerMask mask)
-		{
-			return mask.m_Mask;
-		}
-
 		public static implicit operator LayerMask(int value)
 		{
 			return new LayerMask { m_Mask = value };
@@ -245,22 +225,11 @@ namespace UnityEngine
 		{
 			return Array.IndexOf(Host.LayerNames, layerName);
 		}
-
-		public static string LayerToName(int layer)
-		{
-			return Host.LayerNames[layer] ?? string.Empty;
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
-		}
 	}
 
 	public static class Physics2D
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = ~0;
 
 		internal static HashSet<long> Contacts = new HashSet<long>();
 
@@ -294,11 +263,6 @@ namespace UnityEngine
 				}
 			}
 			return hits.OrderBy(h => h.distance).ToArray();
-		}
-
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
 		}
 
 		private static long Key(Collider2D a, Collider2D b)

@@ -145,29 +145,7 @@ namespace UnityEngine
 			return new Quaternion(-q.x * inv, -q.y * inv, -q.z * inv, q.w * inv);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		}
-
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 0.999999f ? 0f : (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
-		}
-
-		/// <summary>Approximate, as in Unity: true when the dot product exceeds 0.999999.</summary>
-		public static bool operator ==(Quaternion a, Quaternion b)
-		{
-			return Dot(a, b) > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b)
-		{
-			return !(a == b);
-		}
-
-		/// <summary>Exact component equality (consistent with GetHashCode); == is the approximate one.</summary>
+		/// <summary>Exact component equality (consistent with GetHashCode).</summary>
 		public bool Equals(Quaternion other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);

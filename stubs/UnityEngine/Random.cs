@@ -35,20 +35,6 @@ namespace UnityEngine
 			return Math.Clamp(result, max, min);
 		}
 
-		/// <summary>Float in [0, 1], both ends reachable.</summary>
-		public static float value { get { return NextInclusive01(); } }
-
-		/// <summary>Uniformly distributed point inside (or on) the unit circle.</summary>
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				double angle = s_Rng.NextDouble() * 2.0 * Math.PI;
-				double radius = Math.Sqrt(NextInclusive01());
-				return new Vector2((float)(radius * Math.Cos(angle)), (float)(radius * Math.Sin(angle)));
-			}
-		}
-
 		private static float NextInclusive01()
 		{
 			double d = s_Rng.Next(0, int.MaxValue) / (double)(int.MaxValue - 1);

@@ -49,25 +49,9 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return _LocalRotation.eulerAngles; }
-			set { _LocalRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 lossyScale
 		{
 			get { return _Parent == null ? _LocalScale : Vector3.Scale(_Parent.lossyScale, _LocalScale); }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-		}
-
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
 		}
 
 		public Vector3 TransformPoint(Vector3 point)
@@ -94,11 +78,6 @@ namespace UnityEngine
 			set { SetParent(value); }
 		}
 
-		public Transform root
-		{
-			get { return _Parent == null ? this : _Parent.root; }
-		}
-
 		public int childCount
 		{
 			get { return _Children.Count; }
@@ -107,11 +86,6 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			return _Children[index];
-		}
-
-		public Transform Find(string childName)
-		{
-			return _Children.FirstOrDefault(c => c.name == childName);
 		}
 
 		public IEnumerator GetEnumerator()

@@ -17,16 +17,6 @@ namespace UnityEngine.Events
 			_Listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			_Listeners.Remove(call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			_Listeners.Clear();
-		}
-
 		public void Invoke()
 		{
 			foreach (var listener in _Listeners.ToArray())

@@ -18,10 +18,7 @@ namespace UnityEngine
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 		public static Vector2 one { get { return new Vector2(1f, 1f); } }
-		public static Vector2 up { get { return new Vector2(0f, 1f); } }
 		public static Vector2 down { get { return new Vector2(0f, -1f); } }
-		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
-		public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
 		public float this[int index]
 		{
@@ -57,11 +54,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize()
-		{
-			this = normalized;
-		}
-
 		public static float Distance(Vector2 a, Vector2 b)
 		{
 			return (a - b).magnitude;
@@ -82,54 +74,11 @@ namespace UnityEngine
 			return a.x * b.x + a.y * b.y;
 		}
 
-		/// <summary>Unsigned angle in degrees; 0 when either vector is (near) zero.</summary>
-		public static float Angle(Vector2 from, Vector2 to)
-		{
-			double denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < 1e-15)
-			{
-				return 0f;
-			}
-			double cos = Math.Clamp(Dot(from, to) / denominator, -1.0, 1.0);
-			return (float)(Math.Acos(cos) * (180.0 / Math.PI));
-		}
-
-		public static Vector2 Scale(Vector2 a, Vector2 b)
-		{
-			return new Vector2(a.x * b.x, a.y * b.y);
-		}
-
-		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-		{
-			Vector2 diff = target - current;
-			float sqrDist = diff.sqrMagnitude;
-			if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
-			{
-				return target;
-			}
-			float dist = (float)Math.Sqrt(sqrDist);
-			return current + diff / dist * maxDistanceDelta;
-		}
-
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
 		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-
-		/// <summary>Approximate, as in Unity: true when the squared distance is below 1e-10.</summary>
-		public static bool operator ==(Vector2 a, Vector2 b)
-		{
-			float dx = a.x - b.x;
-			float dy = a.y - b.y;
-			return dx * dx + dy * dy < 1e-10f;
-		}
-
-		public static bool operator !=(Vector2 a, Vector2 b)
-		{
-			return !(a == b);
-		}
 
 		// Both Vector2 <-> Vector3 conversions live here (as in Unity) so they are not ambiguous.
 		public static implicit operator Vector3(Vector2 v)
@@ -142,7 +91,7 @@ namespace UnityEngine
 			return new Vector2(v.x, v.y);
 		}
 
-		/// <summary>Exact component equality (consistent with GetHashCode); == is the approximate one.</summary>
+		/// <summary>Exact component equality (consistent with GetHashCode).</summary>
 		public bool Equals(Vector2 other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y);
@@ -184,13 +133,6 @@ namespace UnityEngine
 			this.z = z;
 		}
 
-		public Vector3(float x, float y)
-		{
-			this.x = x;
-			this.y = y;
-			z = 0f;
-		}
-
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -198,31 +140,6 @@ namespace UnityEngine
 		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
-			}
-		}
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
@@ -291,18 +208,6 @@ namespace UnityEngine
 				return zero;
 			}
 			return onNormal * (Dot(vector, onNormal) / sqrMag);
-		}
-
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			Vector3 diff = target - current;
-			float sqrDist = diff.sqrMagnitude;
-			if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
-			{
-				return target;
-			}
-			float dist = (float)Math.Sqrt(sqrDist);
-			return current + diff / dist * maxDistanceDelta;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
