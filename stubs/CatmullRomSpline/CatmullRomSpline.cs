@@ -33,10 +33,7 @@ public class CatmullRomSpline
 
 	private Vector3 Point(int segment, float t)
 	{
-		Vector3 p0 = knots[segment].position, p1 = knots[segment + 1].position;
-		Vector3 p2 = knots[segment + 2].position, p3 = knots[segment + 3].position;
-		return 0.5f * (2f * p1 + (p2 - p0) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t * t
-			+ (3f * p1 - p0 - 3f * p2 + p3) * t * t * t);
+		return Interpolate.CatmullRom(knots[segment].position, knots[segment + 1].position, knots[segment + 2].position, knots[segment + 3].position, t, 1);
 	}
 
 	public void Parametrize()

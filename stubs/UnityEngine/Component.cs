@@ -146,31 +146,16 @@ namespace UnityEngine
 		}
 	}
 
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-
-		public object Current
-		{
-			get { return null; }
-		}
-
-		public bool MoveNext()
-		{
-			return keepWaiting;
-		}
-
-		public void Reset()
-		{
-		}
 	}
 
-	// One running coroutine: a stack of enumerators, resumed by the host after each frame's Update.
+	// One running coroutine, resumed by the host after each frame's Update.
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour Owner;
 		internal readonly IEnumerator Routine;
-		private readonly Stack<IEnumerator> _Stack = new Stack<IEnumerator>();
 		private object _Wait;
 		private int _ResumeFrame;
 		private double _ResumeTime;
@@ -180,7 +165,6 @@ namespace UnityEngine
 		{
 			Owner = owner;
 			Routine = routine;
-			_Stack.Push(routine);
 		}
 
 		internal void Stop()
@@ -198,61 +182,36 @@ namespace UnityEngine
 					return false;
 				}
 				var custom = _Wait as CustomYieldInstruction;
-				if (custom != null && custom.keepWaiting)
-				{
-					return false;
-				}
-				var inner = _Wait as Coroutine;
-				return inner == null || inner.Done;
+				return custom == null || !custom.keepWaiting;
 			}
 		}
 
 		internal void Step()
 		{
-			while (!Done)
+			bool more;
+			try
 			{
-				var top = _Stack.Peek();
-				bool more;
-				try
-				{
-					more = top.MoveNext();
-				}
-				catch (Exception e)
-				{
-					Host.ReportException(e);
-					Stop();
-					return;
-				}
-				if (Done)
-				{
-					return;
-				}
-				if (!more)
-				{
-					_Stack.Pop();
-					if (_Stack.Count == 0)
-					{
-						Stop();
-						return;
-					}
-					continue;
-				}
-				var current = top.Current;
-				_Wait = current;
-				_ResumeTime = 0;
-				_ResumeFrame = Host.FrameCount + 1;
-				if (current is WaitForSeconds)
-				{
-					_ResumeTime = Host.TimeNow + ((WaitForSeconds)current).Seconds - 1e-6;
-				}
-				else if (current is IEnumerator && !(current is CustomYieldInstruction))
-				{
-					_Stack.Push((IEnumerator)current);
-					_Wait = null;
-					continue;
-				}
+				more = Routine.MoveNext();
+			}
+			catch (Exception e)
+			{
+				Host.ReportException(e);
+				Stop();
 				return;
 			}
+			if (Done)
+			{
+				return;
+			}
+			if (!more)
+			{
+				Stop();
+				return;
+			}
+			_Wait = Routine.Current;
+			_ResumeFrame = Host.FrameCount + 1;
+			var wait = _Wait as WaitForSeconds;
+			_ResumeTime = wait != null ? Host.TimeNow + wait.Seconds - 1e-6 : 0;
 		}
 	}
 }

@@ -15,11 +15,7 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject(string name) : this(name, true)
-		{
-		}
-
-		internal GameObject(string name, bool register)
+		public GameObject(string name)
 		{
 			this.name = name;
 			_Transform = (Transform)CreateComponent(typeof(Transform));

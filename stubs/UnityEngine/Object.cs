@@ -122,13 +122,6 @@ namespace UnityEngine
 		// Copies a GameObject (or a component's GameObject) with its children, as Unity's Instantiate.
 		private static Object Clone(Object original, Action<Transform> place)
 		{
-			if (original is ScriptableObject)
-			{
-				var so = (ScriptableObject)Activator.CreateInstance(original.GetType());
-				CopySerialized(original, so, new Dictionary<Object, Object>());
-				so.name = original.name + "(Clone)";
-				return so;
-			}
 			var source = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>();
 			var copy = CloneTree(source, map);
@@ -150,7 +143,7 @@ namespace UnityEngine
 
 		private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
 		{
-			var copy = new GameObject(source.name, false);
+			var copy = new GameObject(source.name);
 			copy._ActiveSelf = source._ActiveSelf;
 			copy.tag = source.tag;
 			copy.layer = source.layer;
