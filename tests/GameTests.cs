@@ -29,11 +29,6 @@ namespace Tests
 			return UnityEngine.Object.FindObjectsOfType<T>();
 		}
 
-		private static List<InterpolateSplineItem> Items(InterpolatedSpline snake)
-		{
-			return Field<List<InterpolateSplineItem>>(snake, "_Items");
-		}
-
 		private float Speed(InterpolatedSpline snake)
 		{
 			var from = snake.GetPosition();
@@ -246,11 +241,11 @@ namespace Tests
 		{
 			var snake = Play("wait 0.1");
 			snake.SetDirection(Vector3.right);
-			Host.Frame(Runner.FrameTime);
+			Frame();
 			Assert.Equal(15, Vector3.Angle(Vector3.up, snake.GetDirection()), 1);
 			Assert.True(snake.GetDirection().x > 0);
 			snake.SetDirection(Vector3.left);
-			Host.Frame(Runner.FrameTime);
+			Frame();
 			Assert.Equal(2.5f, Vector3.Angle(Vector3.up, snake.GetDirection()), 1);
 			Assert.True(snake.GetDirection().x < 0);
 		}

@@ -1,8 +1,10 @@
 // Shared by the tests: a scene built through the example and run by its script commands, with what
 // it prints captured. The engine stand-in holds one scene, so tests never run in parallel.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Example;
+using Game;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +49,16 @@ namespace Tests
 		protected static T Field<T>(object target, string name)
 		{
 			return (T)Host.GetField(target, name);
+		}
+
+		protected static List<InterpolateSplineItem> Items(InterpolatedSpline snake)
+		{
+			return Field<List<InterpolateSplineItem>>(snake, "_Items");
+		}
+
+		protected static void Frame()
+		{
+			Host.Frame(Runner.FrameTime);
 		}
 
 		public void Dispose()

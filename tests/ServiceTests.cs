@@ -21,7 +21,7 @@ namespace Tests
 
 		private static string HeadSprite(InterpolatedSpline snake)
 		{
-			return Field<SpriteRenderer>(Field<IList>(snake, "_Items")[0], "_View").sprite.name;
+			return Field<SpriteRenderer>(Items(snake)[0], "_View").sprite.name;
 		}
 
 		private static Dictionary<string, AudioSource> Sources(string field)
@@ -53,7 +53,7 @@ namespace Tests
 		{
 			var remote = PhotonNetwork.AddRemotePlayer("Remote");
 			var copy = PhotonNetwork.InstantiateAs(remote, "SnakeSpline", new Vector3(15, 15, 0), Quaternion.identity);
-			Host.Frame(1f / 30);
+			Frame();
 			return copy.GetComponent<InterpolatedSpline>();
 		}
 

@@ -21,11 +21,6 @@ namespace Tests
 			return Object.FindObjectsOfType<InterpolatedSpline>();
 		}
 
-		private static List<InterpolateSplineItem> Items(InterpolatedSpline snake)
-		{
-			return Field<List<InterpolateSplineItem>>(snake, "_Items");
-		}
-
 		private static SpriteRenderer View(Component c)
 		{
 			return Field<SpriteRenderer>(c, "_View");
@@ -46,11 +41,6 @@ namespace Tests
 			var before = Food(true);
 			Object.FindObjectOfType<GameManager>().GenerateItem(true);
 			return Food(true).Except(before).Single();
-		}
-
-		private static void Frame()
-		{
-			Host.Frame(1f / 30);
 		}
 
 		private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f)

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
@@ -10,8 +9,6 @@ namespace Tests
 {
 	public class ToolsTests : SceneTest
 	{
-		private const float Dt = 1f / 30;
-
 		private static T Find<T>() where T : Object
 		{
 			return Object.FindObjectOfType<T>();
@@ -33,7 +30,7 @@ namespace Tests
 		{
 			Load("classic");
 			Run("play");
-			Host.Frame(Dt);
+			Frame();
 			var snake = Find<SnakeController>();
 			segments = Field<List<SnakeSegment>>(snake, "_Segments");
 			return snake;
@@ -43,7 +40,7 @@ namespace Tests
 		{
 			Load("game");
 			Run("play", "wait 0.1");
-			return (InterpolateSplineItem)Field<IList>(Find<GameGuiController>().SnakeMover, "_Items")[index];
+			return Items(Find<GameGuiController>().SnakeMover)[index];
 		}
 
 		[Fact]
@@ -55,7 +52,7 @@ namespace Tests
 			Run("wait 6");
 			Assert.True(head.position.y > start.y + 1 && Mathf.Abs(head.position.x - start.x) < 0.01f);
 			var y = head.position.y;
-			Host.Frame(Dt);
+			Frame();
 			Assert.InRange(head.position.y - y, 0.02f, 0.05f);
 			var ahead = head;
 			foreach (var segment in segments)
@@ -67,10 +64,10 @@ namespace Tests
 			var left = Field<int>(snake, "_LeftRewardsToSegment");
 			var food = Object.FindObjectsOfType<MapItem>();
 			food.First(f => f.IsBig).transform.position = head.position;
-			Host.Frame(Dt);
+			Frame();
 			Assert.Equal(left - 5, Field<int>(snake, "_LeftRewardsToSegment"));
 			food.First(f => !f.IsBig).transform.position = head.position;
-			Host.Frame(Dt);
+			Frame();
 			Assert.Equal(count + 1, segments.Count);
 			var older = Find<SnakeController_>();
 			var olderSegments = Field<List<SnakeSegment>>(older, "_Segments");
@@ -92,14 +89,14 @@ namespace Tests
 		{
 			Load("game");
 			Run("play");
-			Host.Frame(Dt);
+			Frame();
 			var head = Object.FindObjectsOfType<HeadController>().Single(h => h.GetComponentInParent<InterpolatedSpline>().IsPlayer());
 			var tongue = Field<Animation>(head, "_TongueAnimation");
 			var eyes = Field<Animator>(head, "_EyeAnimator");
 			float tongueAt = -1, eyesAt = -1;
-			for (var t = Dt; t < 7; t += Dt)
+			for (var t = Example.Runner.FrameTime; t < 7; t += Example.Runner.FrameTime)
 			{
-				Host.Frame(Dt);
+				Frame();
 				if (tongueAt < 0 && tongue.isPlaying)
 				{
 					tongueAt = t;
@@ -170,7 +167,7 @@ namespace Tests
 			Host.SetField(fit, "_Path", new[] { 0, 2, 4 }.Select(x => new GameObject("P") { transform = { position = new Vector3(x, 0, 0) } }.transform).ToList());
 			var few = new GameObject("Few").AddComponent<FitSpline>();
 			Host.SetField(few, "_Path", new List<Transform> { fit.transform, few.transform });
-			Host.Frame(Dt);
+			Frame();
 			Assert.Equal(new[] { new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(2.76f, 0, 0), new Vector3(4, 0, 0) }, Field<List<Vector3>>(fit, "_fitPoints"));
 			Near(new Vector3(-3, 1.93f, 0), Field<List<Vector3>>(scene, "_fitPoints")[0], 0.01f);
 			Assert.Empty(Field<List<Vector3>>(few, "_fitPoints"));
