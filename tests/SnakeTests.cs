@@ -152,15 +152,28 @@ namespace Tests
 			Frame();
 			Assert.Null(Field<MapItem>(mover, "_Target"));
 			Assert.True(Vector3.Dot(Field<Vector3>(npc, "_TargetDirection"), dir) < -0.9f);
-			var victim = npcs.First(n => n != npc);
-			victim.IsMove = false;
-			var loot = Items(victim).Where((item, i) => i % 3 == 0).Select(item => item.transform.position).ToList();
-			Stone().position = victim.GetPosition();
-			Frame();
-			Assert.All(loot, p => Assert.Contains(Food(true), f => f.transform.position == p));
-			var next = Snakes().Where(s => !s.IsPlayer()).Except(npcs).Single();
-			Assert.Equal(npcs.Count, Snakes().Count(s => !s.IsPlayer()));
-			Assert.False(Field<bool>(next, "_IsDead"));
+			// Two deaths, so that a replacement could come from a recycled copy of the first.
+			for (int k = 0; k < 2; k++)
+			{
+				var before = Snakes().Where(s => !s.IsPlayer()).ToList();
+				var victim = before.First(n => n != npc);
+				victim.IsMove = false;
+				var loot = Items(victim).Where((item, i) => i % 3 == 0).Select(item => item.transform.position).ToList();
+				Stone().position = victim.GetPosition();
+				Frame();
+				Assert.All(loot, p => Assert.Contains(Food(true), f => f.transform.position == p));
+				var next = Snakes().Where(s => !s.IsPlayer()).Except(before).Single();
+				Assert.Equal(npcs.Count, Snakes().Count(s => !s.IsPlayer()));
+				Assert.False(Field<bool>(next, "_IsDead"));
+				// Its own room, before its first frame: GenerateNPC may place it on a stone or a wall.
+				next.transform.position = new Vector3(1000, 1000 + 100 * k, 0);
+				Frame();
+				Assert.False(Field<bool>(next, "_IsDead"));
+				Assert.Equal(3 * (Items(next).Count - 15), next.GetScore());
+				// Its head starts a node step below where it stands, and has moved one frame.
+				Near(next.transform.position + Vector3.down, next.GetPosition(), 0.05f);
+				Run("wait 1");
+			}
 		}
 
 		[Fact]

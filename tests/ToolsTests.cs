@@ -30,8 +30,17 @@ namespace Tests
 		{
 			Load("classic");
 			Run("play");
-			Frame();
+			// Makes room: the snake starts at the region's centre; what the game placed, and the older
+			// segment snake, go far off, each to a spot of its own.
 			var snake = Find<SnakeController>();
+			snake.transform.position = Find<GameManager>().Region.center;
+			var container = Field<Transform>(Find<GameManager>(), "_GameContainer");
+			var others = container.Cast<Transform>().Append(Find<SnakeController_>().transform).ToList();
+			for (var i = 0; i < others.Count; i++)
+			{
+				others[i].position = new Vector3(1000 + 100 * i, 1000, 0);
+			}
+			Frame();
 			segments = Field<List<SnakeSegment>>(snake, "_Segments");
 			return snake;
 		}
@@ -62,6 +71,7 @@ namespace Tests
 			}
 			var count = segments.Count;
 			var left = Field<int>(snake, "_LeftRewardsToSegment");
+			Find<GameManager>().GenerateItem(true);
 			var food = Object.FindObjectsOfType<MapItem>();
 			food.First(f => f.IsBig).transform.position = head.position;
 			Frame();

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class ObjectPool
 {
-	// Inactive copies kept for each prefab, and the prefab of each spawned object.
+	// Inactive copies kept for each pooled prefab, and the prefab of each object spawned from a pool.
 	private static readonly Dictionary<GameObject, List<GameObject>> _Pooled = new Dictionary<GameObject, List<GameObject>>();
 	private static readonly Dictionary<GameObject, GameObject> _Spawned = new Dictionary<GameObject, GameObject>();
 
@@ -70,7 +70,10 @@ public static class ObjectPool
 		}
 		go.transform.localScale = prefab.transform.localScale;
 		go.SetActive(true);
-		_Spawned[go] = prefab;
+		if (_Pooled.ContainsKey(prefab))
+		{
+			_Spawned[go] = prefab;
+		}
 		return go;
 	}
 
@@ -95,12 +98,7 @@ public static class ObjectPool
 		_Spawned.Remove(obj);
 		obj.SetActive(false);
 		obj.transform.SetParent(null, false);
-		List<GameObject> list;
-		if (!_Pooled.TryGetValue(prefab, out list))
-		{
-			_Pooled[prefab] = list = new List<GameObject>();
-		}
-		list.Add(obj);
+		_Pooled[prefab].Add(obj);
 	}
 
 	public static void Recycle<T>(this T obj) where T : Component
