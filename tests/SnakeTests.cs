@@ -307,9 +307,14 @@ namespace Tests
 			Host.SetField(snake, "_ItemsLength", 3.4f);
 			Host.Send(snake, "CheckLength");
 			Assert.Equal(6, points.Count);
+			var first = points[0];
+			var head = snake.GetPosition();
 			Host.SetField(snake, "_ItemsLength", 1.5f);
 			Host.Send(snake, "CheckLength");
 			Assert.Equal(5, points.Count);
+			// The drop is at the tail: the head node and the head stay.
+			Assert.Same(first, points[0]);
+			Assert.Equal(head, snake.GetPosition());
 			Host.SetField(snake, "_CurrScale", 2f);
 			Host.Send(snake, "UpdateItems");
 			var items = Items(snake);

@@ -818,7 +818,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Nodes are added at the tail, extrapolated, but removed from the head.
+		/// Nodes are added at the tail, extrapolated, and removed from the tail.
 		/// </summary>
 		void SetNodesLength(int nodesCnt)
 		{
@@ -875,8 +875,8 @@ namespace Game
 
 		void RemoveNode()
 		{
-			Points[0].Recycle();
-			Points.RemoveAt(0);
+			Points[Points.Count - 1].Recycle();
+			Points.RemoveAt(Points.Count - 1);
 		}
 
 		/// <summary>
