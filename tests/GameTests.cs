@@ -54,7 +54,7 @@ namespace Tests
 			Assert.Equal(4, All<InterpolatedSpline>().Count(s => !s.IsPlayer()));
 			Assert.Equal(4, GameObject.FindGameObjectsWithTag("BugResp").Length);
 			Assert.Equal(4, All<MobController>().Length);
-			Assert.Contains("sound main volume 0.30 loop", Output);
+			Assert.Contains("sound main volume 0.00 loop", Output);
 		}
 
 		[Fact]

@@ -71,7 +71,9 @@ namespace Tests
 			Run("sound on", "music on", "play", "wait 1");
 			SoundManager.PlaySound("collect");
 			SoundManager.PlayMusic("beatle");
-			Assert.Contains("sound main volume 0.30 loop", Output);
+			Frame();
+			// The music started with the scene, before "music on", so muted.
+			Assert.Contains("sound main volume 0.00 loop", Output);
 			Assert.Contains("sound collect volume 1.00", Output);
 			Assert.Contains("sound beatle volume 0.30 loop", Output);
 			Assert.False(Sources("_Musics")["main"].isPlaying);
@@ -80,6 +82,7 @@ namespace Tests
 			Assert.Equal(0f, Sources("_Sounds")["collect"].volume);
 			Run("save");
 			Load("game");
+			Assert.Contains("sound main volume 0.30 loop", Output);
 			Assert.True(SoundManager.GetMusicPlaying());
 			Assert.False(SoundManager.GetSoundPlaying());
 			Assert.Equal(0.3f, Sources("_Musics")["main"].volume);
@@ -176,16 +179,20 @@ namespace Tests
 			SoundManager.PlaySound("collect");
 			SoundManager.PlaySound("collect");
 			SoundManager.PlaySound("nothing");
-			Assert.Equal(1, Lines("sound collect"));
+			Frame();
+			// Sound is off by default: the first play of a new source is heard muted.
+			Assert.Equal(1, Lines("sound collect volume 0.00"));
 			Assert.False(Sources("_Sounds").ContainsKey("nothing"));
 			Assert.Equal(0f, Sources("_Sounds")["collect"].volume);
 			Run("wait 0.3");
 			SoundManager.PlaySound("collect");
+			Frame();
 			Assert.Equal(2, Lines("sound collect"));
 			Assert.Equal(2, SoundManager.Instance.GetComponents<AudioSource>().Length);
 			SoundManager.PlayMusic("beatle");
 			SoundManager.PlayMusic("main");
 			SoundManager.PlayMusic("main");
+			Frame();
 			Assert.Equal(2, Lines("sound main"));
 			Assert.False(Sources("_Musics")["beatle"].isPlaying);
 			Run("music on", "sound on");

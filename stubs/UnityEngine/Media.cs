@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine: camera, renderers, sprites, textures, animation, sound, assets and WWW.
-// Nothing is drawn or heard; a sound played prints one line.
+// Nothing is drawn or heard; a sound played prints one line at the end of its frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -135,6 +135,14 @@ namespace UnityEngine
 		public float volume = 1;
 		private double _PlayingUntil = -1;
 
+		// The plays of this frame, printed at its end.
+		private static readonly List<AudioSource> _Plays = new List<AudioSource>();
+
+		static AudioSource()
+		{
+			Host.Resetting += () => _Plays.Clear();
+		}
+
 		// Until the delay and the clip have passed, or Stop; a looping one until Stop.
 		public bool isPlaying
 		{
@@ -146,7 +154,18 @@ namespace UnityEngine
 		{
 			var length = clip != null ? clip.length : 0;
 			_PlayingUntil = loop ? double.PositiveInfinity : Host.TimeNow + delay / 44100.0 + length;
-			Console.WriteLine("sound " + (clip != null ? clip.name : "(none)") + " volume " + volume.ToString("F2", CultureInfo.InvariantCulture) + (loop ? " loop" : string.Empty));
+			_Plays.Add(this);
+		}
+
+		// Unity's audio starts after the frame's scripts: each play is heard at the volume its
+		// source has at the end of the frame.
+		internal static void EndFrame()
+		{
+			foreach (var s in _Plays)
+			{
+				Console.WriteLine("sound " + (s.clip != null ? s.clip.name : "(none)") + " volume " + s.volume.ToString("F2", CultureInfo.InvariantCulture) + (s.loop ? " loop" : string.Empty));
+			}
+			_Plays.Clear();
 		}
 
 		public void Stop()
