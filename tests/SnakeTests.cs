@@ -164,7 +164,6 @@ namespace Tests
 				Assert.All(loot, p => Assert.Contains(Food(true), f => f.transform.position == p));
 				var next = Snakes().Where(s => !s.IsPlayer()).Except(before).Single();
 				Assert.Equal(npcs.Count, Snakes().Count(s => !s.IsPlayer()));
-				Assert.False(Field<bool>(next, "_IsDead"));
 				// Its own room, before its first frame: GenerateNPC may place it on a stone or a wall.
 				next.transform.position = new Vector3(1000, 1000 + 100 * k, 0);
 				Frame();

@@ -33,8 +33,9 @@ namespace Tests
 			// Makes room: the snake starts at the region's centre; what the game placed, and the older
 			// segment snake, go far off, each to a spot of its own.
 			var snake = Find<SnakeController>();
-			snake.transform.position = Find<GameManager>().Region.center;
-			var container = Field<Transform>(Find<GameManager>(), "_GameContainer");
+			var manager = Find<GameManager>();
+			snake.transform.position = manager.Region.center;
+			var container = Field<Transform>(manager, "_GameContainer");
 			var others = container.Cast<Transform>().Append(Find<SnakeController_>().transform).ToList();
 			for (var i = 0; i < others.Count; i++)
 			{
