@@ -114,7 +114,10 @@ namespace Tests
 			Assert.InRange(Speed(snake), 1.4f, 1.6f);
 			Run("wait 0.2");
 			Assert.NotEqual(Color.white, Field<SpriteRenderer>(Items(snake)[5], "_View").color);
-			Run("wait 1.25");
+			// Released and boosted again: only the new boost costs an item, 1.5 s after it starts.
+			Run("release", "doubleclick 700 300", "wait 1.25");
+			Assert.Equal(18, Items(snake).Count);
+			Run("wait 0.3");
 			Assert.Equal(17, Items(snake).Count);
 			Run("release", "wait 0.1");
 			Assert.InRange(Speed(snake), 0.7f, 0.8f);

@@ -79,13 +79,15 @@ namespace Tests
 			Assert.False(Sources("_Musics")["main"].isPlaying);
 			Run("sound off");
 			Assert.Equal(1f, SoundManager.GetSoundVolume());
+			SoundManager.SetSoundVolume(0.6f);
+			SoundManager.SetMusicVolume(0.5f);
 			Assert.Equal(0f, Sources("_Sounds")["collect"].volume);
 			Run("save");
 			Load("game");
-			Assert.Contains("sound main volume 0.30 loop", Output);
+			Assert.Contains("sound main volume 0.50 loop", Output);
 			Assert.True(SoundManager.GetMusicPlaying());
 			Assert.False(SoundManager.GetSoundPlaying());
-			Assert.Equal(0.3f, Sources("_Musics")["main"].volume);
+			Assert.Equal(0.6f, SoundManager.GetSoundVolume());
 		}
 
 		[Fact]
@@ -107,6 +109,12 @@ namespace Tests
 			Assert.False(fb.IsShared);
 			Assert.Matches("^head_\\d$", HeadSprite(Player()));
 			Assert.Equal(50, Field<SpriteRenderer>(Player(), "_Icon").sprite.texture.width);
+			// A computer snake that another player owns does not take on that player's avatar.
+			var master = PhotonNetwork.AddRemotePlayer("Master");
+			var npc = PhotonNetwork.InstantiateAs(master, "SnakeNPCSpline", new Vector3(15, 15, 0), Quaternion.identity);
+			Frame();
+			master.SetStringProperty("userId", "42");
+			Assert.Null(Field<SpriteRenderer>(npc.GetComponent<InterpolatedSpline>(), "_Icon").sprite);
 		}
 
 		[Fact]
@@ -199,8 +207,9 @@ namespace Tests
 			Assert.Equal(0.3f, Sources("_Musics")["main"].volume);
 			Assert.Equal(1f, Sources("_Sounds")["collect"].volume);
 			Run("music off");
-			Assert.Equal(0f, Sources("_Musics")["main"].volume);
 			Assert.Equal(0.3f, SoundManager.GetMusicVolume());
+			SoundManager.SetMusicVolume(0.5f);
+			Assert.Equal(0f, Sources("_Musics")["main"].volume);
 		}
 
 		[Fact]

@@ -173,6 +173,12 @@ namespace Tests
 				Near(next.transform.position + Vector3.down, next.GetPosition(), 0.05f);
 				Run("wait 1");
 			}
+			// The owner and a client report one death before it is destroyed: one replacement.
+			var dead = Snakes().First(s => !s.IsPlayer());
+			dead.Death();
+			dead.GetComponent<PhotonView>().RPC("DoDeath", PhotonTargets.MasterClient);
+			Frame();
+			Assert.Equal(npcs.Count, Snakes().Count(s => !s.IsPlayer()));
 		}
 
 		[Fact]
@@ -229,7 +235,8 @@ namespace Tests
 			Assert.Equal(15, Items(snake).Count);
 			Host.SetField(snake, "_LeftSegmentToScale", 1);
 			snake.AddReward();
-			Assert.Equal(3, Field<int>(snake, "_LeftRewardsToSegment"));
+			// What went below zero is carried over.
+			Assert.Equal(-1, Field<int>(snake, "_LeftRewardsToSegment"));
 			Assert.Equal(0, Field<int>(snake, "_LeftSegmentToScale"));
 			Assert.Equal(16, Items(snake).Count);
 			Assert.Equal(1f, Field<float>(snake, "_CurrScale"));
@@ -250,10 +257,11 @@ namespace Tests
 			Host.SetField(snake, "_CurrScale", 3f);
 			Host.Send(snake, "AddScale");
 			Assert.Equal(3.1f, Field<float>(snake, "_CurrScale"));
-			Assert.Equal(1f, View(Items(snake)[0]).transform.localScale.x);
+			Assert.Equal(3.1f, View(Items(snake)[0]).transform.localScale.x, 4);
 			Host.SetField(snake, "_CurrScale", 1.02f);
 			snake.RemoveReward();
 			Assert.Equal(1f, Field<float>(snake, "_CurrScale"));
+			Assert.Equal(1f, View(Items(snake)[0]).transform.localScale.x);
 			Assert.Equal(15, Items(snake).Count);
 			Host.SetField(snake, "_MaxItemsCount", 16);
 			Host.Send(snake, "AddItem");

@@ -80,12 +80,32 @@ namespace Tests
 			food.First(f => !f.IsBig).transform.position = head.position;
 			Frame();
 			Assert.Equal(count + 1, segments.Count);
+			// A boost stopped and started again costs a segment 1.5 s after the new start only.
+			snake.StartNitro();
+			Run("wait 0.2");
+			snake.StopNitro();
+			snake.StartNitro();
+			Run("wait 1.4");
+			Assert.Equal(count + 1, segments.Count);
 			var older = Find<SnakeController_>();
 			var olderSegments = Field<List<SnakeSegment>>(older, "_Segments");
+			var olderHead = Field<SnakeSegment>(older, "_Head").transform.position;
 			count = olderSegments.Count;
 			older.AddReward();
 			Assert.Equal(count + 1, olderSegments.Count);
 			Assert.Equal(1.01f, olderSegments[0].transform.GetChild(0).localScale.x, 4);
+			// The new segment goes behind the last one.
+			Assert.True(Vector3.Distance(olderSegments[count].transform.position, olderHead) > Vector3.Distance(olderSegments[count - 1].transform.position, olderHead) + 0.5f);
+			older.StartNitro();
+			Run("wait 0.2");
+			older.StopNitro();
+			older.StartNitro();
+			Run("wait 0.4");
+			Assert.Equal(count + 1, olderSegments.Count);
+			// Another copy told of its death stops reading the segments back.
+			var written = new PhotonStream(true, null);
+			older.OnPhotonSerializeView(written, default(PhotonMessageInfo));
+			older.GetComponent<PhotonView>().RPC("DoDeath", PhotonTargets.All);
 			Object.FindObjectsOfType<BoxCollider2D>().First(c => c.name == "LeftWall").offset = head.position;
 			Run("wait 0.2");
 			Assert.Contains("sound dead", Output);
@@ -93,6 +113,8 @@ namespace Tests
 			Run("wait 0.5");
 			Assert.Empty(segments);
 			Assert.False(PhotonNetwork.inRoom);
+			older.OnPhotonSerializeView(new PhotonStream(false, written.ToArray()), default(PhotonMessageInfo));
+			Assert.Empty(olderSegments);
 		}
 
 		[Fact]

@@ -212,6 +212,7 @@ namespace Facebook
 
             // Export
             ProfileImage = webUrl.texture;
+            webUrl.Dispose();
 
             // Notify
             if (ProfileImageLoaded != null)
@@ -243,7 +244,8 @@ namespace Facebook
             var url = Uri.EscapeUriString("https://graph.facebook.com/" + userId + "/picture?width=50&height=50");
             var webUrl = new WWW(url);
             yield return webUrl;
-            var icon = webUrl.texture;
+            var icon = string.IsNullOrEmpty(webUrl.error) ? webUrl.texture : null;
+            webUrl.Dispose();
             if (icon != null)
             {
                 // Uses the whole texture with a centred pivot.

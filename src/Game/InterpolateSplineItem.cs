@@ -66,6 +66,11 @@ namespace Game
 			_EffectTween.Pause();
         }
 
+		private void OnDestroy()
+		{
+			_EffectTween.Kill();
+		}
+
         /// <summary>
         /// Applies any order set before Start, since SetSortingOrder may be called before the
         /// renderer is ready.
@@ -205,6 +210,8 @@ namespace Game
 		public void Reset()
         {
 			transform.localScale = _ItemScale;
+			_View.transform.DOKill();
+			UpdateScale(_Scale);
 			StopAllCoroutines();
         }
 

@@ -139,6 +139,7 @@ namespace Game
 		private GameManager _Manager;
 
 		private bool _IsNitroStarted = false;
+		private Coroutine _NitroCoroutine;
 
 		private float _NitroLeftTime = 0;
 
@@ -318,7 +319,7 @@ namespace Game
 		{
 			var photonView = _PhotonView != null ? _PhotonView : PhotonView.Get(this);
 
-			if(!photonView.isMine)
+			if(!photonView.isMine && !_IsNPC && _Icon != null)
 			{
 				_UserId = photonView.owner.GetStringProperty("userId");
 				if(!string.IsNullOrEmpty(_UserId))
@@ -408,15 +409,15 @@ namespace Game
 			}
 
 			// While the counter stays positive, rewards count down. Once it reaches zero or below,
-			// the next reward adds a segment instead of counting, and every _SegmentToScale + 1
-			// such segments the scale grows once.
+			// the next reward adds a segment instead of counting and the counter starts again from
+			// what is left, and every _SegmentToScale + 1 such segments the scale grows once.
 			if(_LeftRewardsToSegment > 0)
 			{
 				_LeftRewardsToSegment -= cnt;
 			}
 			else
 			{
-				_LeftRewardsToSegment = _RewardsToSegment;
+				_LeftRewardsToSegment += _RewardsToSegment;
 				AddItem();
 				if(_LeftSegmentToScale > 0)
 				{
@@ -475,8 +476,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Scale is multiplicative and capped at _MaxScale. Reaching the cap returns before
-		/// UpdateScale, so items keep their previous size.
+		/// Scale is multiplicative and capped at _MaxScale.
 		/// </summary>
 		void AddScale()
 		{
@@ -484,14 +484,12 @@ namespace Game
 			if(_CurrScale >= _MaxScale)
 			{
 				_CurrScale = _MaxScale;
-				return;
 			}
 			UpdateScale();
 		}
 
 		/// <summary>
-		/// Division by the multiplier stops at 1. Hitting the floor skips UpdateScale, just as
-		/// hitting the cap does.
+		/// Division by the multiplier stops at 1.
 		/// </summary>
 		void RemoveScale()
 		{
@@ -499,7 +497,6 @@ namespace Game
 			if(_CurrScale <= 1)
 			{
 				_CurrScale = 1;
-				return;
 			}
 			UpdateScale();
 		}
@@ -1196,7 +1193,7 @@ namespace Game
 		[PunRPC]
 		private void DoDeath()
 		{
-			OnDeath();
+			Death();
 		}
 
 		IEnumerator OnHide()
@@ -1304,7 +1301,7 @@ namespace Game
 
 			_IsNitroStarted = true;
 			_NitroLeftTime = _NitroTime;
-			StartCoroutine(OnStartNitro());
+			_NitroCoroutine = StartCoroutine(OnStartNitro());
 		}
 
 		public void StopNitro()
@@ -1317,7 +1314,7 @@ namespace Game
 			_Items.ForEach(i => i.EnableNitroEffect(false));
 
 			_IsNitroStarted = false;
-			StopCoroutine(OnStartNitro());
+			StopCoroutine(_NitroCoroutine);
 		}
 
 		/// <summary>

@@ -62,6 +62,7 @@ namespace Game
 		private float _Progress = 1f;
 		private float _CurrScale = 1f;
 		private bool _IsNitroStarted = false;
+		private Coroutine _NitroCoroutine;
 
 		private int _LeftRewardsToSegment;
 		private int _LeftSegmentToScale;
@@ -109,7 +110,7 @@ namespace Game
 				return;
 			} 
 			_IsNitroStarted = true;
-			StartCoroutine (OnStartNitro ());
+			_NitroCoroutine = StartCoroutine (OnStartNitro ());
 		}
 
 		public void StopNitro ()
@@ -118,7 +119,7 @@ namespace Game
 				return;
 			}
 			_IsNitroStarted = false;
-			StopCoroutine (OnStartNitro ());
+			StopCoroutine (_NitroCoroutine);
 		}
 
 		private IEnumerator OnStartNitro ()
@@ -269,7 +270,7 @@ namespace Game
 
 		void UpdateDirection ()
 		{
-			_Direction = Vector3.Lerp (_Direction, _TargetDirection, _RotateSpeed * Time.deltaTime);
+			_Direction = Vector3.RotateTowards (_Direction, _TargetDirection, _RotateSpeed * Mathf.Deg2Rad * Time.deltaTime, 0f);
 			_Head.SetDirection (_Direction);
 		}
 
@@ -460,7 +461,7 @@ namespace Game
 			if (_LeftRewardsToSegment > 0) {
 				_LeftRewardsToSegment -= cnt;
 			} else {
-				_LeftRewardsToSegment = _RewardsToSegment;
+				_LeftRewardsToSegment += _RewardsToSegment;
 				AddSegment ();
 				if (_LeftSegmentToScale > 0) {
 					_LeftSegmentToScale--;
@@ -483,9 +484,8 @@ namespace Game
 			_CurrScale *= _ScaleMultipler;
 			if (_CurrScale >= _MaxScale) {
 				_CurrScale = _MaxScale;
-			} else {
-				UpdateScale ();
 			}
+			UpdateScale ();
 		}
 
 		void RemoveScale ()

@@ -40,6 +40,7 @@ namespace Game
 		private float _Progress = 1f;
 		private float _CurrScale = 1f;
 		private bool _IsNitroStarted = false;
+		private Coroutine _NitroCoroutine;
 
 		void Start ()
 		{
@@ -68,7 +69,7 @@ namespace Game
 				return;
 			} 
 			_IsNitroStarted = true;
-			StartCoroutine (OnStartNitro ());
+			_NitroCoroutine = StartCoroutine (OnStartNitro ());
 		}
 
 		public void StopNitro ()
@@ -77,7 +78,7 @@ namespace Game
 				return;
 			}
 			_IsNitroStarted = false;
-			StopCoroutine (OnStartNitro ());
+			StopCoroutine (_NitroCoroutine);
 		}
 
 		private IEnumerator OnStartNitro ()
@@ -127,7 +128,7 @@ namespace Game
 			_Segments.Add (newSegment);
 			if (_Segments.Count > 1) {
 				var normalUnderHead = (_Segments [_Segments.Count - 2].transform.position - _Segments [_Segments.Count - 1].transform.position).normalized;
-				var posUnderHead = _Segments [_Segments.Count - 2].transform.position + normalUnderHead * step;
+				var posUnderHead = _Segments [_Segments.Count - 2].transform.position - normalUnderHead * step;
 				newSegment.transform.position = posUnderHead;
 			} else if (_Segments.Count > 0) {
 				var normalUnderHead = (_Segments [0].transform.position - _Head.transform.position).normalized;
@@ -179,7 +180,7 @@ namespace Game
 
 		void UpdateDirection ()
 		{
-			_Direction = Vector3.Lerp (_Direction, _TargetDirection, _RotateSpeed * Time.deltaTime);
+			_Direction = Vector3.RotateTowards (_Direction, _TargetDirection, _RotateSpeed * Mathf.Deg2Rad * Time.deltaTime, 0f);
 			_Head.SetDirection (_Direction);
 		}
 
@@ -283,6 +284,7 @@ namespace Game
 			if (_IsDead) {
 				return;
 			}
+			_IsDead = true;
 			StartCoroutine (OnDeath ());
 			
 			Debug.Log ("PunRPC::DoDeath");

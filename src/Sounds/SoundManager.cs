@@ -196,8 +196,8 @@ namespace Sounds
 
     private void LoadSettings()
     {
-      setSoundVolume(1);
-      setMusicVolume(0.3f);
+      setSoundVolume(PreviewLabs.PlayerPrefs.GetFloat("SoundVolume", 1));
+      setMusicVolume(PreviewLabs.PlayerPrefs.GetFloat("MusicVolume", 0.3f));
       setSoundPlaying(PreviewLabs.PlayerPrefs.GetBool("IsSoundPlaying", false));
       setMusicPlaying(PreviewLabs.PlayerPrefs.GetBool("IsMusicPlaying", false));
     }
@@ -313,7 +313,7 @@ namespace Sounds
       SoundVolume = volume;
       foreach (var sound in _Sounds.Values)
       {
-        sound.volume = SoundVolume;
+        sound.volume = IsSoundPlaying ? SoundVolume : 0;
       }
     }
 
@@ -322,7 +322,7 @@ namespace Sounds
       MusicVolume = volume;
       foreach (var music in _Musics.Values)
       {
-        music.volume = MusicVolume;
+        music.volume = IsMusicPlaying ? MusicVolume : 0;
       }
     }
     

@@ -1,5 +1,6 @@
 // Replacement for DOTween (DG.Tweening), written from this project's callers: the tween engine.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -69,6 +70,20 @@ namespace DG.Tweening
 		internal static void Remove(Tween tween)
 		{
 			_Tweens.Remove(tween);
+		}
+
+		internal static void Kill(Tween tween)
+		{
+			tween._Killed = true;
+			_Tweens.Remove(tween);
+		}
+
+		internal static void KillTarget(Object target)
+		{
+			foreach (var tween in _Tweens.OfType<Tweener>().Where(t => t._Target == target).ToList())
+			{
+				Kill(tween);
+			}
 		}
 
 		// Advances every live top-level tween; dead-target and completed ones are dropped.

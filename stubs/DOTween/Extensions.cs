@@ -48,6 +48,14 @@ namespace DG.Tweening
 		{
 			return t != null && !t._Paused && !t._Complete && !t._Killed;
 		}
+
+		public static void Kill(this Tween t)
+		{
+			if (t != null)
+			{
+				DOTween.Kill(t);
+			}
+		}
 	}
 
 	public static class ShortcutExtensions
@@ -60,6 +68,12 @@ namespace DG.Tweening
 		private static Tweener F(Transform t, DOGetter<float> getter, DOSetter<float> setter, float end, float duration)
 		{
 			return Tweener.Make(t, getter, setter, end, duration, Mathf.LerpUnclamped, (a, b) => a + b);
+		}
+
+		// Kills the tweens made on this component.
+		public static void DOKill(this Component target)
+		{
+			DOTween.KillTarget(target);
 		}
 
 		public static Tweener DOMove(this Transform t, Vector3 endValue, float duration)

@@ -55,7 +55,7 @@ namespace DG.Tweening
 	public class Tweener : Tween
 	{
 		internal bool _Relative;
-		private readonly UnityEngine.Object _Target;
+		internal readonly UnityEngine.Object _Target;
 		private readonly float _Duration;
 		// Reads the start value and gives the setter by progress (0..1).
 		private readonly Func<bool, Action<float>> _Begin;

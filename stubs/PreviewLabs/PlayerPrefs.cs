@@ -61,6 +61,12 @@ namespace PreviewLabs
 			Values[key] = value;
 		}
 
+		public static float GetFloat(string key, float defaultValue)
+		{
+			object value;
+			return Values.TryGetValue(key, out value) && value is float ? (float)value : defaultValue;
+		}
+
 		public static void SetFloat(string key, float value)
 		{
 			Values[key] = value;

@@ -123,6 +123,14 @@ namespace UnityEngine
 			}
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null)
+			{
+				routine.Stop();
+			}
+		}
+
 		public void StopAllCoroutines()
 		{
 			foreach (var c in _Coroutines.ToList())

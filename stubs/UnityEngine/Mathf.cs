@@ -7,6 +7,7 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public const float Rad2Deg = (float)(180.0 / Math.PI);
+		public const float Deg2Rad = (float)(Math.PI / 180.0);
 
 		public static float Abs(float f) { return Math.Abs(f); }
 

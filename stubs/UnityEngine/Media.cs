@@ -187,7 +187,7 @@ namespace UnityEngine
 	// Reads file: URLs and paths, and http(s) through HttpClient. The environment variable
 	// WWW_URL_MAP ("prefix=replacement;...") maps a URL prefix to another, so that
 	// https://graph.facebook.com/ can point at a folder on this machine; a mapped URL loses its query.
-	public class WWW : CustomYieldInstruction
+	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		private static readonly HttpClient _Client = new HttpClient();
 		private readonly Task<byte[]> _Task;
@@ -203,6 +203,12 @@ namespace UnityEngine
 		public override bool keepWaiting
 		{
 			get { return !_Task.IsCompleted; }
+		}
+
+		// Why the fetch failed; null while it runs or once it succeeded.
+		public string error
+		{
+			get { return _Task.IsFaulted ? _Task.Exception.InnerException.Message : null; }
 		}
 
 		public byte[] bytes
@@ -224,6 +230,11 @@ namespace UnityEngine
 				Func<int, int> read = i => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
 				return new Texture2D(read(16), read(20)) { name = url };
 			}
+		}
+
+		// Nothing native is held here: the bytes go with the object.
+		public void Dispose()
+		{
 		}
 
 		private static string Map(string url)

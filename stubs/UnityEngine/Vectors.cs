@@ -195,6 +195,21 @@ namespace UnityEngine
 			return (float)(Math.Acos(cos) * (180.0 / Math.PI));
 		}
 
+		/// <summary>Turns current toward target by at most maxRadiansDelta (about the z axis when they are
+		/// opposite); its length goes toward the target's by at most maxMagnitudeDelta.</summary>
+		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+		{
+			float from = current.magnitude;
+			float length = from + Mathf.Clamp(target.magnitude - from, -maxMagnitudeDelta, maxMagnitudeDelta);
+			if (Angle(current, target) * Mathf.Deg2Rad <= maxRadiansDelta)
+			{
+				return target.normalized * length;
+			}
+			var axis = Cross(current, target);
+			axis = axis.sqrMagnitude < 1e-12f ? forward : axis.normalized;
+			return Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis) * current.normalized * length;
+		}
+
 		public static Vector3 Scale(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
