@@ -93,8 +93,7 @@ namespace DG.Tweening
 			{
 				if (!tween.Alive)
 				{
-					tween._Killed = true;
-					_Tweens.Remove(tween);
+					Kill(tween);
 				}
 				else if (!tween._Paused)
 				{
