@@ -402,7 +402,7 @@ namespace Game
 			}
 			var segments = new List<Vector2> ();
 			for (int i = 0; i < _Segments.Count; i += 3) {
-				segments.Add ((Vector2)_Segments[i].transform.position);
+				segments.Add (_Segments[i].transform.position);
 			}
 			_Manager.GenerateLoot (segments.ToArray (), _CurrScale);
 		}
@@ -503,7 +503,7 @@ namespace Game
 				if (i < 0 || i >= _Segments.Count) {
 					continue;
 				}
-				var scale = i != _Segments.Count - 1 ? Mathf.Lerp(_CurrScale, _CurrScale * 0.5f, i * (1f / (float)_Segments.Count)) : _CurrScale;
+				var scale = i != _Segments.Count - 1 ? Mathf.Lerp(_CurrScale, _CurrScale * 0.5f, i * (1f / _Segments.Count)) : _CurrScale;
 				_Segments [i].UpdateScale (scale);
 				yield return new WaitForSeconds (0.03f);
 			}

@@ -198,7 +198,7 @@ namespace Game
         void ChangeDirection()
         {
             Vector3 dir = _Controller.GetDirection();
-            dir = Quaternion.AngleAxis((float)Random.Range(-180, 180), Vector3.forward) * dir;
+            dir = Quaternion.AngleAxis(Random.Range(-180, 180), Vector3.forward) * dir;
 
             _Controller.SetDirection(dir);
 
