@@ -54,8 +54,8 @@ namespace Game
         _fitPoints.Add(cntrlPoint);
         _fitPoints.Add(_srcPoints[i]);
         float cntrlOffset = _fitCoeff * Vector2.Distance(_srcPoints[i], _srcPoints[i + 1]);
-        float sineOffset = Mathf.Atan2(_srcPoints[i].y - cntrlPoint.y, _srcPoints[i].x - cntrlPoint.x);
-        cntrlPoint = new Vector2(_srcPoints[i].x + cntrlOffset * Mathf.Cos(sineOffset), _srcPoints[i].y + cntrlOffset * Mathf.Sin(sineOffset));
+        float angle = Mathf.Atan2(_srcPoints[i].y - cntrlPoint.y, _srcPoints[i].x - cntrlPoint.x);
+        cntrlPoint = new Vector2(_srcPoints[i].x + cntrlOffset * Mathf.Cos(angle), _srcPoints[i].y + cntrlOffset * Mathf.Sin(angle));
       }
       _fitPoints.Add(cntrlPoint);
       _fitPoints.Add(_srcPoints[i]);

@@ -264,7 +264,7 @@ namespace Game
 
 			if(!_IsNPC)
 			{
-				// TagObject lets other code find this serpent from the Photon player.
+				// TagObject lets other code find this snake from the Photon player.
 				info.sender.TagObject = this;
 				if(_NickLabel != null)
 				{
@@ -781,8 +781,8 @@ namespace Game
 		float GetRotation(InterpolateSplineItem s1, InterpolateSplineItem s2)
 		{
 			Vector3 direction = (s2.transform.position - s1.transform.position).normalized;
-			float tangent = Mathf.Atan2(direction.y, direction.x);
-			return (tangent - Mathf.PI / 2) * Mathf.Rad2Deg;
+			float angle = Mathf.Atan2(direction.y, direction.x);
+			return (angle - Mathf.PI / 2) * Mathf.Rad2Deg;
 		}
 
 		void UpdateScale()
@@ -1092,7 +1092,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// This is the node count needed for a full-length serpent at the largest scale, computed
+		/// This is the node count needed for a full-length snake at the largest scale, computed
 		/// the same way as in CheckLength. It is used to bound the received node count.
 		/// </summary>
 		private int GetMaxNodesCount()
@@ -1318,7 +1318,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Removes one item and one scale step every 1.5 s until the serpent is back at the
+		/// Removes one item and one scale step every 1.5 s until the snake is back at the
 		/// starting item count or the boost is turned off.
 		/// </summary>
 		IEnumerator OnStartNitro()
@@ -1355,9 +1355,9 @@ namespace Game
 			var v1 = pos1 - a;
 			var v2 = pos2 - a;
 
-			var dot = v1.x * v2.y - v1.y * v2.x;
+			var cross = v1.x * v2.y - v1.y * v2.x;
 			Vector3 normal;
-			if(dot > 0)
+			if(cross > 0)
 			{
 				normal = (segment.transform.position - prev.transform.position).normalized;
 			}

@@ -38,12 +38,12 @@ namespace Game
             switch (other.tag)
             {
                 case "Reward":
-                    MapItem itemGO = other.gameObject.GetComponent<MapItem>();
-                    if (itemGO != null)
+                    MapItem mapItem = other.gameObject.GetComponent<MapItem>();
+                    if (mapItem != null)
                     {
                         // Big food is worth 5, normal food 1.
-                        _Controller.AddReward(itemGO.IsBig ? 5 : 1);
-                        itemGO.RemoveFromMap();
+                        _Controller.AddReward(mapItem.IsBig ? 5 : 1);
+                        mapItem.RemoveFromMap();
                     }
                     else
                     {

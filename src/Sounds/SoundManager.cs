@@ -222,7 +222,7 @@ namespace Sounds
       // the asset is searched again on every call.
       if (!_Sounds.ContainsKey(soundId))
       {
-        sound = CreateAudioClip(soundId, false, SoundVolume);
+        sound = CreateAudioSource(soundId, false, SoundVolume);
         if (sound == null)
         {
           return;
@@ -256,7 +256,7 @@ namespace Sounds
 
       if (!_Musics.ContainsKey(soundId))
       {
-        sound = CreateAudioClip(soundId, true, MusicVolume);
+        sound = CreateAudioSource(soundId, true, MusicVolume);
         if (sound == null)
         {
           return;
@@ -292,7 +292,7 @@ namespace Sounds
     /// Adds a new AudioSource component to this GameObject for each distinct id; returns null when
     /// the asset has no clip for the id.
     /// </summary>
-    private AudioSource CreateAudioClip(string soundId, bool loop, float volume)
+    private AudioSource CreateAudioSource(string soundId, bool loop, float volume)
     {
       var soundClip = Asset.GetSoundById(soundId);
       if (soundClip == null)
