@@ -199,7 +199,7 @@ namespace Example
 
 		private static SoundsPrefAsset.SoundPref Sound(string id, float seconds)
 		{
-			return new SoundsPrefAsset.SoundPref { Id = id, Sound = AudioClip.Create(id, (int)(seconds * 44100), 1, 44100, false) };
+			return new SoundsPrefAsset.SoundPref { Id = id, Sound = AudioClip.Create(id, (int)(seconds * SoundManager.SampleRate), 1, SoundManager.SampleRate, false) };
 		}
 
 		private static GameObject Food(string name, bool big)

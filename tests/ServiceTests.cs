@@ -217,7 +217,7 @@ namespace Tests
 		{
 			Load("game");
 			var asset = SoundManager.Instance.Asset;
-			asset.Sounds.Add(new SoundsPrefAsset.SoundPref { Id = "dead", Sound = AudioClip.Create("dead2", 1, 1, 44100, false) });
+			asset.Sounds.Add(new SoundsPrefAsset.SoundPref { Id = "dead", Sound = AudioClip.Create("dead2", 1, 1, SoundManager.SampleRate, false) });
 			Assert.Equal("dead", asset.GetSoundById("dead").name);
 			Assert.Null(asset.GetSoundById("none"));
 		}
