@@ -173,15 +173,15 @@ namespace Game
 
 		void OnGenerateBug()
 		{
-			var responses = GameObject.FindGameObjectsWithTag("BugResp");
+			var respawns = GameObject.FindGameObjectsWithTag("BugResp");
 			Vector3 position;
-			if (responses.Length == 0)
+			if (respawns.Length == 0)
 			{
 				position = new Vector3(UnityEngine.Random.Range(Region.min.x, Region.max.x), UnityEngine.Random.Range(Region.min.y, Region.max.y), 0);
 			}
 			else
 			{
-				position = responses[UnityEngine.Random.Range(0, responses.Length)].transform.position;
+				position = respawns[UnityEngine.Random.Range(0, respawns.Length)].transform.position;
 			}
 
 			var gameObject = PhotonNetwork.InstantiateSceneObject("EnemyPref", position, Quaternion.identity, 0, null);

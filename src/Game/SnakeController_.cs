@@ -242,9 +242,9 @@ namespace Game
 				}
 			}
 			for (int i = 0; i < _Segments.Count; i++) {
-				var snake = _Segments [i];
+				var segment = _Segments [i];
 				var prev = i > 0 ? _Segments [i - 1] : _Head;
-				snake.SetRotation (GetRotation (prev, snake));
+				segment.SetRotation (GetRotation (prev, segment));
 			}
 			if (_Segments.Count > 0 && _Tail != null) {
 				_Tail.SetRotation (GetRotation (_Tail, _Segments [_Segments.Count - 1]));
